@@ -1,0 +1,27 @@
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.AspNetCore.Components.WebView.WindowsForms;
+using Microsoft.Web.WebView2.Core;
+
+namespace DwSyncUi;
+
+// A set of changes to a component's editable metadata, with an optional label
+// and catalog fields. The wire form uses camelCase names rather than the C#
+// names, which is what the web app sends.
+public sealed record MetaChangeSet(
+    [property:JsonPropertyName("changes")]      MetaChange[]? Changes,
+    [property:JsonPropertyName("label")]        string? Label = null,
+    [property:JsonPropertyName("projectName")]  string? ProjectName = null,
+    [property:JsonPropertyName("scaleFormat")]  string? ScaleFormat = null,
+    [property:JsonPropertyName("foundProject")] string? FoundProject = null);
+
+// The catalog fields of a .DWP, bundled together; Any tells whether one of them is set.
+public sealed record CatalogChange(string? ProjectName, string? ScaleFormat, string? FoundProject) {
+    /// <summary>
+    /// An empty string counts as set. Any is false only when all three are null, so a field set to
+    /// "" still makes Any true.
+    /// </summary>
+    public bool Any => ProjectName is not null || ScaleFormat is not null || FoundProject is not null;
+}
