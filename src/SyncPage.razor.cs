@@ -1,6 +1,3 @@
-using DwSync.Commands;
-using DwSync.Core;
-using DwSync.Publish;
 using DwSyncUi.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.CompilerServices;
