@@ -5,6 +5,8 @@ using DwSyncUi.Services;
 // The Windows host shows SyncPage in a WebView window; here ASP.NET Core serves it on 127.0.0.1
 // (start with --urls http://127.0.0.1:PORT) and a browser shows it.
 var builder = WebApplication.CreateBuilder(args);
+// Serves the framework's scripts (blazor.web.js) from the build output in any environment.
+builder.WebHost.UseStaticWebAssets();
 builder.Services.AddRazorComponents().AddInteractiveServerComponents();
 builder.Services.AddDwSync(args);
 
