@@ -116,7 +116,24 @@ public sealed class Harness : IDisposable
 
     /// <summary>The document table's rows: [#, 並び, 文書名 (input value), 保存パス, DWG, レイアウト, 状態, …].</summary>
     public List<string[]> Rows() => Cut.FindAll("section.docs tbody tr:not(.rowwarn):not(.added)")
-        .Select(r => r.Children.Select(c => c.QuerySelector("input")?.GetAttribute("value") ?? c.TextContent.Trim()).ToArray()).ToList();
+        .Select(r => r.Children.Select(c => c.QuerySelector("input,select")?.GetAttribute("value") ?? c.TextContent.Trim()).ToArray()).ToList();
+
+    /// <summary>The document table's row element at this display position.</summary>
+    public IElement Tr(int pos) => Cut.FindAll("section.docs tbody tr:not(.rowwarn):not(.added)")[pos];
+
+    /// <summary>How many times the log holds this text.</summary>
+    public int LogCount(string text) => Log.Split(text).Length - 1;
+
+    /// <summary>DWG を追加… with these drawings; returns once the layouts panel is ready.</summary>
+    public async Task Scan(params string[] dwgs)
+    {
+        Prompt("DWG を追加", string.Join(";", dwgs));
+        await Click("DWG を追加");
+        Wait(() => Cut.FindAll(".addpanel .docactions").Count == 1, "layouts scanned");
+    }
+
+    /// <summary>Turns this drawing into a named pipe that serves its JSON (see Pipe).</summary>
+    public Pipe Pipe(string dwg) => new(dwg);
 
     public void Dispose()
     {
@@ -124,10 +141,65 @@ public sealed class Harness : IDisposable
         try { Directory.Delete(Dir, true); } catch { }
     }
 
-    private static string FindRoot()
+    // The repository root, two folders above this source file (the build may put the tests elsewhere).
+    private static string FindRoot([System.Runtime.CompilerServices.CallerFilePath] string file = "") =>
+        Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file)!, "..", ".."));
+}
+
+/// <summary>
+/// A drawing made a named pipe (mkfifo) that hands Json to every reader. The stand-in helper reads a
+/// drawing only when it checks or prints it, so a test can hold one read open (the helper waits in it),
+/// act meanwhile, and let it go on: no sleeps, no timing.
+/// </summary>
+public sealed class Pipe : IDisposable
+{
+    private readonly string path;
+    private readonly Task loop;
+    private readonly TaskCompletionSource opened = new(TaskCreationOptions.RunContinuationsAsynchronously), release = new();
+    private volatile bool stop;
+    private int reads, holdAt = -1;
+    public volatile string Json;
+
+    public Pipe(string dwg)
     {
-        for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
-            if (File.Exists(Path.Combine(d.FullName, "DwSync.slnx"))) return d.FullName;
-        throw new InvalidOperationException("DwSync.slnx not found");
+        path = dwg;
+        Json = File.ReadAllText(dwg);
+        File.Delete(dwg);
+        using (var p = System.Diagnostics.Process.Start("mkfifo", [dwg])) p.WaitForExit();
+        loop = Task.Factory.StartNew(Serve, TaskCreationOptions.LongRunning);
+    }
+
+    /// <summary>Holds the n-th read from now: the task ends when the helper has opened it, which then waits for Release.</summary>
+    public Task Hold(int n)
+    {
+        Volatile.Write(ref holdAt, Volatile.Read(ref reads) + n);
+        return opened.Task.WaitAsync(TimeSpan.FromSeconds(30));
+    }
+
+    public void Release() => release.TrySetResult();
+
+    private void Serve()
+    {
+        while (!stop)
+        {
+            try
+            {
+                // Opening for writing returns when a reader opens the pipe.
+                using var fs = new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.ReadWrite);
+                if (stop) return;
+                if (Interlocked.Increment(ref reads) == Volatile.Read(ref holdAt)) { opened.TrySetResult(); release.Task.Wait(); }
+                fs.Write(System.Text.Encoding.UTF8.GetBytes(Json));
+            }
+            catch (IOException) { } // the reader went away
+        }
+    }
+
+    public void Dispose()
+    {
+        stop = true;
+        release.TrySetResult();
+        // On Linux opening a pipe for reading and writing does not wait, and lets a waiting writer's open return.
+        while (!loop.Wait(100))
+            using (new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite)) { }
     }
 }
