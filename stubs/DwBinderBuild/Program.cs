@@ -673,12 +673,15 @@ static class App
                 Layout = label, Kind = o != null && n != null ? "both" : o != null ? "old" : "new",
                 PaperOld = o?.Paper ?? "", PaperNew = n?.Paper ?? "",
             };
-            if (o != null) dp.Old = Write($"{seq:D3}_old.svg", PageSvg(o));
-            if (n != null) dp.New = Write($"{seq:D3}_new.svg", PageSvg(n));
+            if (o != null && n == null) dp.Old = Write($"{seq:D3}_old.svg", PageSvg(o));
+            if (n != null && o == null) dp.New = Write($"{seq:D3}_new.svg", PageSvg(n));
             if (o != null && n != null)
             {
                 var ok = o.Lines.GroupBy(LineKey).ToDictionary(g => g.Key, g => g.First());
                 var nk = n.Lines.GroupBy(LineKey).ToDictionary(g => g.Key, g => g.First());
+                // Side by side: removed lines red on the old page, added lines blue on the new one.
+                dp.Old = Write($"{seq:D3}_old.svg", Svg(o.Paper, o.Lines.Select(l => nk.ContainsKey(LineKey(l)) ? (l, "black", 0.5) : (l, "red", 0.9)), o.Notes));
+                dp.New = Write($"{seq:D3}_new.svg", Svg(n.Paper, n.Lines.Select(l => ok.ContainsKey(LineKey(l)) ? (l, "black", 0.5) : (l, "blue", 0.9)), n.Notes));
                 var overlay = new List<(double[], string, double)>();
                 foreach (var (k, l) in ok) overlay.Add((l, nk.ContainsKey(k) ? "#888888" : "red", nk.ContainsKey(k) ? 0.5 : 0.9));
                 foreach (var (k, l) in nk) if (!ok.ContainsKey(k)) overlay.Add((l, "blue", 0.9));
@@ -1229,7 +1232,7 @@ static class App
         b.Meta.ScaleFormat = ms.ScaleFormat ?? b.Meta.ScaleFormat;
         b.Meta.FoundProject = ms.FoundProject ?? b.Meta.FoundProject;
         w.Save(b);
-        Log($"✔ 図面名・縮尺を保存しました（{ms.Changes.Count} 頁）");
+        Log($"meta-set: {ms.Changes.Count} 頁を書き込みました");
         Out(MetaList(b));
         return 0;
     }
