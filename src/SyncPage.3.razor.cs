@@ -472,8 +472,12 @@ public partial class SyncPage : ComponentBase, IDisposable
 
     // ─────── 目録編集 ───────
 
-    private void PushMetaStep(string label, Func<Task<bool>> undo, Func<Task<bool>> redo) =>
+    // The edit's event ran on the panel, so the page's undo bar is rendered again here.
+    private void PushMetaStep(string label, Func<Task<bool>> undo, Func<Task<bool>> redo)
+    {
         undoHistory.Push(new UndoHistory.Step(label, "meta-edit", undo, redo));
+        StateHasChanged();
+    }
 
     // A saved edit is undone in the binder itself; the unsaved steps it saved go.
     private void PushMetaSavedStep(string label, List<MetaChange> changes, CatalogChange cat, MetaPanel.PanelState state)
