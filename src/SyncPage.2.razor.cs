@@ -116,7 +116,7 @@ public partial class SyncPage : ComponentBase, IDisposable
                     AddLine($"■ キャンセルしました（{s} / {t} 件は反映済み。残りは次の［更新する］で反映します）");
                 }
                 else if (code == 0) AddLine("✔ 更新が完了しました");
-                else if (failedDocs.Count > 0)
+                else if (failedDocs.Count > 0 && !RetryUseless)
                     AddLine("✘ 更新できなかった図面があります（理由はログのとおり。ほかの図面は反映済みです）。「リトライ」か［この図面を飛ばす］をお使いください");
                 else if (code == 2 && RetryUseless)
                     AddLine("✘ DocuWorks の出力先が分かりません。⚙ の「監視フォルダ」を確認してから、もう一度［更新する］を押してください");

@@ -135,6 +135,14 @@ public sealed class Harness : IDisposable
     /// <summary>Turns this drawing into a named pipe that serves its JSON (see Pipe).</summary>
     public Pipe Pipe(string dwg) => new(dwg);
 
+    /// <summary>Finds and clicks on the renderer's thread, so a render from a run still logging cannot come in between.</summary>
+    public Task Tap(Func<IElement> find) => Cut.InvokeAsync(() => find().ClickAsync(new MouseEventArgs()));
+
+    public Task Tap(string buttonText) => Tap(() => Button(buttonText));
+
+    /// <summary>Changes a field's value on the renderer's thread (see Tap).</summary>
+    public Task Type(Func<IElement> find, string value) => Cut.InvokeAsync(() => find().Change(value));
+
     public void Dispose()
     {
         Ctx.Dispose();
@@ -149,15 +157,17 @@ public sealed class Harness : IDisposable
 /// <summary>
 /// A drawing made a named pipe (mkfifo) that hands Json to every reader. The stand-in helper reads a
 /// drawing only when it checks or prints it, so a test can hold one read open (the helper waits in it),
-/// act meanwhile, and let it go on: no sleeps, no timing.
+/// act meanwhile, and let it go on: no sleeps, no timing. After each read the next writer waits until
+/// inotify reports the reader closed, so a reader never gets the text twice.
 /// </summary>
 public sealed class Pipe : IDisposable
 {
     private readonly string path;
     private readonly Task loop;
+    private readonly int inotify;
     private readonly TaskCompletionSource opened = new(TaskCreationOptions.RunContinuationsAsynchronously), release = new();
     private volatile bool stop;
-    private int reads, holdAt = -1;
+    private int reads, holdAt = -1, closes;
     public volatile string Json;
 
     public Pipe(string dwg)
@@ -166,6 +176,8 @@ public sealed class Pipe : IDisposable
         Json = File.ReadAllText(dwg);
         File.Delete(dwg);
         using (var p = System.Diagnostics.Process.Start("mkfifo", [dwg])) p.WaitForExit();
+        inotify = inotify_init();
+        if (inotify < 0 || inotify_add_watch(inotify, dwg, InClose) < 0) throw new IOException("inotify");
         loop = Task.Factory.StartNew(Serve, TaskCreationOptions.LongRunning);
     }
 
@@ -180,15 +192,23 @@ public sealed class Pipe : IDisposable
 
     private void Serve()
     {
+        var buf = new byte[4096];
         while (!stop)
         {
             try
             {
                 // Opening for writing returns when a reader opens the pipe.
-                using var fs = new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.ReadWrite);
-                if (stop) return;
-                if (Interlocked.Increment(ref reads) == Volatile.Read(ref holdAt)) { opened.TrySetResult(); release.Task.Wait(); }
-                fs.Write(System.Text.Encoding.UTF8.GetBytes(Json));
+                using (var fs = new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.ReadWrite))
+                {
+                    if (stop) return;
+                    if (Interlocked.Increment(ref reads) == Volatile.Read(ref holdAt)) { opened.TrySetResult(); release.Task.Wait(); }
+                    fs.Write(System.Text.Encoding.UTF8.GetBytes(Json));
+                }
+                // Wait for the reader to close (IN_CLOSE_NOWRITE; our own closes are IN_CLOSE_WRITE).
+                while (closes == 0 && !stop)
+                    for (int n = (int)read(inotify, buf, buf.Length), i = 0; i + 16 <= n; i += 16 + BitConverter.ToInt32(buf, i + 12))
+                        if ((BitConverter.ToUInt32(buf, i + 4) & InCloseNoWrite) != 0) closes++;
+                closes--;
             }
             catch (IOException) { } // the reader went away
         }
@@ -198,8 +218,16 @@ public sealed class Pipe : IDisposable
     {
         stop = true;
         release.TrySetResult();
-        // On Linux opening a pipe for reading and writing does not wait, and lets a waiting writer's open return.
+        // On Linux opening a pipe for reading and writing does not wait; it lets a waiting writer's open
+        // return and wakes the inotify read.
         while (!loop.Wait(100))
             using (new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite)) { }
+        close(inotify);
     }
+
+    private const uint InCloseNoWrite = 0x10, InClose = 0x18;
+    [System.Runtime.InteropServices.DllImport("libc")] private static extern int inotify_init();
+    [System.Runtime.InteropServices.DllImport("libc")] private static extern int inotify_add_watch(int fd, string path, uint mask);
+    [System.Runtime.InteropServices.DllImport("libc")] private static extern nint read(int fd, byte[] buf, nint count);
+    [System.Runtime.InteropServices.DllImport("libc")] private static extern int close(int fd);
 }
