@@ -80,7 +80,7 @@ public class ExtrasTests
         h.Render(b);
         h.WaitLog("■ b.xbd: 2 文書");
         var list = b + ".lcwork.json";
-        await h.Tap("レイヤー一発整理で開く");
+        await h.Click("レイヤー一発整理で開く");
         h.WaitLog($"作業リストを作りました: {list}（追加 2・削除 0・そのまま 0）");
         h.WaitLog("レイヤー一発整理 (LayerChange.exe) が見つかりません。作業リストだけ書き出しました");
         var items = JsonDocument.Parse(File.ReadAllText(list)).RootElement;
@@ -91,9 +91,9 @@ public class ExtrasTests
         Assert.Equal(0, h.Tool("remove", b, "2"));
         File.Delete(a);
         Environment.SetEnvironmentVariable("ProgramFiles", Path.Combine(Harness.Root, "stubs", "ProgramFiles"));
-        await h.Tap("状態を確認");
+        await h.Click("状態を確認");
         h.WaitLog("■ b.xbd: 1 文書（変更 0・欠落 1）");
-        await h.Tap("レイヤー一発整理で開く");
+        await h.Click("レイヤー一発整理で開く");
         h.WaitLog($"作業リストを更新しました: {list}（追加 0・削除 1・そのまま 1）");
         h.WaitLog($"図面が見つかりません: {a}");
         h.WaitLog($"レイヤー一発整理を起動しました: {Path.Combine(Harness.Root, "stubs", "ProgramFiles", "LayerChange", "LayerChange.exe")}");
@@ -132,7 +132,7 @@ public class ExtrasTests
         h.Render(b);
         h.WaitLog("■ b.xbd: 1 文書");
         // Another run of the helper: the refused fetch that started with the first render is over by then.
-        await h.Tap("状態を確認");
+        await h.Click("状態を確認");
         h.Wait(() => h.Log.Split('\n').Count(l => l.StartsWith("■ b.xbd")) == 2, "second status");
         Assert.Empty(h.Cut.FindAll(".adbox"));
         Assert.DoesNotContain("✘", h.Log);
@@ -156,9 +156,9 @@ public class ExtrasTests
 
         await Restart(h);
         Assert.Contains(h.Cut.FindAll(".banner"), x => x.TextContent.Contains("新しい版 v9.0.0 が公開されています"));
-        await h.Tap("入手先を開く");
+        await h.Click("入手先を開く");
         Assert.Equal(["https://example.com/dwsync/9"], Opened(h));
-        await h.Tap("確認");
+        await h.Click("確認");
         Assert.DoesNotContain("新しい版", h.Cut.Markup);
         Assert.Equal("9.0.0", File.ReadAllText(Path.Combine(SettingsDir(h), "update-dismissed.txt")).Trim());
 

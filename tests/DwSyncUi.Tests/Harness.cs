@@ -105,7 +105,7 @@ public sealed class Harness : IDisposable
         Cut.FindAll("button").FirstOrDefault(b => b.TextContent.Trim().StartsWith(text))
         ?? throw new Xunit.Sdk.XunitException($"no button {text}");
 
-    public Task Click(string text) => Button(text).ClickAsync(new MouseEventArgs());
+    public Task Click(string text) => Tap(() => Button(text));
 
     public string Log => Cut.FindAll("section.log pre").FirstOrDefault()?.TextContent ?? "";
 
@@ -137,8 +137,6 @@ public sealed class Harness : IDisposable
 
     /// <summary>Finds and clicks on the renderer's thread, so a render from a run still logging cannot come in between.</summary>
     public Task Tap(Func<IElement> find) => Cut.InvokeAsync(() => find().ClickAsync(new MouseEventArgs()));
-
-    public Task Tap(string buttonText) => Tap(() => Button(buttonText));
 
     /// <summary>Changes a field's value on the renderer's thread (see Tap).</summary>
     public Task Type(Func<IElement> find, string value) => Cut.InvokeAsync(() => find().Change(value));

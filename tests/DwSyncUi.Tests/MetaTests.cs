@@ -11,7 +11,7 @@ public class MetaTests
         var b = h.Binder(h.Dwg("A", 1, "L1", "L2"), h.Dwg("B", 1, "M1"));
         h.Render(b);
         h.WaitLog("■ b.xbd: 2 文書");
-        await h.Tap("目録編集");
+        await h.Click("目録編集");
         h.Wait(() => MetaRows(h).Count == 3, "meta rows");
         return b;
     }
@@ -39,7 +39,7 @@ public class MetaTests
         Assert.All(MetaRows(h), r => Assert.Equal(3, r.QuerySelectorAll("input").Length));
         Assert.Equal(["", "1:"], new[] { Cat(h, 0), Cat(h, 1) }.Select(i => i.GetAttribute("value")));
         Assert.Contains("業務名", h.Cut.Find(".metapanel").TextContent);
-        await h.Tap("閉じる");
+        await h.Click("閉じる");
         Assert.Empty(h.Cut.FindAll(".metapanel"));
     }
 
@@ -48,7 +48,7 @@ public class MetaTests
     {
         using var h = new Harness();
         await Open(h);
-        await h.Tap("表題欄から取得");
+        await h.Click("表題欄から取得");
         h.WaitLog("✔ 表題欄から 3 頁分を取得しました");
         Assert.Equal(["L2図", "1:100", "注L2"], MetaRows(h)[1].Children.Skip(6).Take(3).Select(c => c.TextContent));
         Assert.Contains("表題欄: P工事", h.Cut.Find(".metapanel .setrow").TextContent);
@@ -70,13 +70,13 @@ public class MetaTests
         await h.Type(() => Field(h, 0, 2), "意匠");
         await h.Type(() => Cat(h, 0), "新庁舎");
         Assert.Equal("4", Undo(h));
-        await h.Tap("↶");
+        await h.Click("↶");
         h.Wait(() => Cat(h, 0).GetAttribute("value") == "" && Undo(h) == "3", "catalog edit undone");
         Assert.Equal("一階平面図", Field(h, 0, 0).GetAttribute("value"));
-        await h.Tap("↷");
+        await h.Click("↷");
         h.Wait(() => Cat(h, 0).GetAttribute("value") == "新庁舎", "catalog edit redone");
 
-        await h.Tap("保存");
+        await h.Click("保存");
         h.WaitLog("✔ 図面名・縮尺を保存しました（1 頁）");
         var page = Meta(h, b).GetProperty("pages").GetProperty("1");
         Assert.Equal(["一階平面図", "1:50", "意匠", "manual"],
@@ -86,7 +86,7 @@ public class MetaTests
 
         await h.Type(() => Field(h, 1, 0), "二階");
         Assert.Equal("2", Undo(h));
-        await h.Tap("閉じる");
+        await h.Click("閉じる");
         Assert.Equal("1", Undo(h));
         Assert.Equal("元に戻す: 1 頁の図面名・縮尺", h.Button("↶").GetAttribute("title"));
         Assert.Equal("", PageName(h, b, "2"));
@@ -98,21 +98,21 @@ public class MetaTests
         using var h = new Harness();
         var b = await Open(h);
         await h.Type(() => Field(h, 0, 0), "一階");
-        await h.Tap("保存");
+        await h.Click("保存");
         h.Wait(() => PageName(h, b, "1") == "一階", "saved on disk");
 
-        await h.Tap("↶");
+        await h.Click("↶");
         h.WaitLog("↶ 元に戻しました: 1 頁の図面名・縮尺");
         Assert.Equal("", PageName(h, b, "1"));
         h.Wait(() => Field(h, 0, 0).GetAttribute("value") == "", "panel reloaded");
 
-        await h.Tap("↷");
+        await h.Click("↷");
         h.WaitLog("↷ やり直しました: 1 頁の図面名・縮尺");
         Assert.Equal("一階", PageName(h, b, "1"));
         h.Wait(() => Field(h, 0, 0).GetAttribute("value") == "一階", "panel shows the redo");
 
         await h.Type(() => h.Cut.Find("input.path"), Path.Combine(h.Dir, "other.xbd"));
-        await h.Tap("↶");
+        await h.Click("↶");
         h.WaitLog("↶ 元に戻せませんでした: 1 頁の図面名・縮尺");
         Assert.Equal("1", Undo(h));
         Assert.Equal("一階", PageName(h, b, "1"));
@@ -123,7 +123,7 @@ public class MetaTests
     {
         using var h = new Harness();
         await Open(h);
-        await h.Tap("EXCEL に出力");
+        await h.Click("EXCEL に出力");
         var csv = Path.Combine(h.Dir, "b_目録.csv");
         h.WaitLog($"✔ 目録を出力しました: {csv}");
         Assert.Equal(["1,L1,,,1", "2,L2,,,2", "3,M1,,,3"], File.ReadAllLines(csv).Skip(2));

@@ -58,7 +58,7 @@ public class PreviewTests
         Assert.Equal(3, h.Cut.FindAll(".difflegend .lg").Count);
         Assert.Equal("100% が変わっています", h.Cut.Find(".diffnote").TextContent);
 
-        await h.Tap("左右に並べる");
+        await h.Click("左右に並べる");
         Assert.Equal(["現バインダープレビュー", "現DWGプレビュー"], h.Cut.FindAll(".diffpanes img").Select(i => i.GetAttribute("alt")!));
         Assert.Equal(["現バインダープレビュー（赤＝削除オブジェクト）", "現DWGプレビュー（青＝追加オブジェクト）"],
             h.Cut.FindAll(".diffcaps span").Select(s => s.TextContent));
@@ -97,15 +97,15 @@ public class PreviewTests
 
         string Zoom() => h.Cut.FindAll(".diffpos").Last().TextContent;
         Assert.Equal("100%", Zoom());
-        await h.Tap("＋");
-        await h.Tap("＋");
+        await h.Click("＋");
+        await h.Click("＋");
         Assert.Equal("200%", Zoom());
-        await h.Tap("－");
+        await h.Click("－");
         Assert.Equal("150%", Zoom());
         Assert.Equal("--zoom:1.5", h.Cut.Find(".diffpanes").GetAttribute("style"));
-        await h.Tap("全体表示");
+        await h.Click("全体表示");
         Assert.Equal("100%", Zoom());
-        await h.Tap("閉じる");
+        await h.Click("閉じる");
         Assert.Empty(h.Cut.FindAll(".diffpanel"));
     }
 
@@ -121,12 +121,12 @@ public class PreviewTests
         h.Wait(() => h.Cut.FindAll(".diffpanel").Count == 1, "comparison");
         var dest = Path.Combine(h.Dir, "evidence.csv");
         h.Prompt("変更内容の保存先", null);
-        await h.Tap("変更内容を保存…");
+        await h.Click("変更内容を保存…");
         Assert.False(File.Exists(dest));
         Assert.DoesNotContain("変更内容を保存", h.Log);
 
         h.Prompt("変更内容の保存先", dest);
-        await h.Tap("変更内容を保存…");
+        await h.Click("変更内容を保存…");
         h.WaitLog($"✔ 変更内容を保存しました: {dest}");
         var csv = File.ReadAllLines(dest);
         Assert.StartsWith("レイアウト,種別", csv[0].TrimStart('\uFEFF'));
@@ -147,13 +147,13 @@ public class PreviewTests
         h.Wait(() => Banner().Contains("別のバインダーに置き換わっている"), "replaced banner");
         Assert.Contains($"（控え: {File.GetLastWriteTime(b + ".dwkeep"):yyyy/MM/dd HH:mm}）", Banner());
 
-        await h.Tap("控えと比べる");
+        await h.Click("控えと比べる");
         h.Wait(() => h.Cut.FindAll(".diffpanel").Count == 1, "keep comparison");
         Assert.Equal("b.xbd — 控えとの比較", h.Cut.Find(".diffpanel h2").TextContent);
-        await h.Tap("左右に並べる");
+        await h.Click("左右に並べる");
         Assert.Contains("今のバインダー", h.Cut.Find(".diffcaps").TextContent);
 
-        await h.Tap("控えから戻す");
+        await h.Click("控えから戻す");
         h.WaitLog("✔ 控えから戻しました");
         h.Wait(() => !Banner().Contains("置き換わって"), "banner gone after restore");
         Assert.Equal(["A"], h.DocNames(b));
@@ -162,9 +162,9 @@ public class PreviewTests
         Assert.Equal(["B"], h.DocNames(kept));
 
         File.Copy(other, b, true);
-        await h.Tap("状態を確認");
+        await h.Click("状態を確認");
         h.Wait(() => Banner().Contains("置き換わって"), "replaced again");
-        await h.Tap("今のものを正とする");
+        await h.Click("今のものを正とする");
         h.WaitLog("✔ 今のバインダーを控えにしました");
         h.Wait(() => !Banner().Contains("置き換わって"), "banner gone after accept");
         Assert.Equal(File.ReadAllText(other), File.ReadAllText(b + ".dwkeep"));

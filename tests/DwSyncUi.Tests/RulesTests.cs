@@ -90,11 +90,11 @@ public class RulesTests
         Assert.Equal("2", Undo());
         // {1=xx, 2=yy} → {1="xx,2=yy"}: joined with commas both would read "1=xx,2=yy".
         h.Ctx.JSInterop.Setup<string?>("navigator.clipboard.readText").SetResult("xx,2=yy\nB");
-        await h.Tap("文書名を貼り付け");
+        await h.Click("文書名を貼り付け");
         h.WaitLog("文書名 2 件を貼り付けました");
         Assert.Equal(["xx,2=yy", "B"], h.Rows().Select(r => r[2]));
         Assert.Equal("3", Undo());
-        await h.Tap("↶");
+        await h.Click("↶");
         Assert.Equal(["xx", "yy"], h.Rows().Select(r => r[2]));
         Assert.Equal(["A", "B"], h.DocNames(b));
     }
