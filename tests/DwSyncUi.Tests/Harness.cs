@@ -2,7 +2,6 @@ global using Xunit;
 global using Bunit;
 using System.Text.Json;
 using AngleSharp.Dom;
-using Bunit;
 using DwSyncCore;
 using Microsoft.AspNetCore.Components.Web;
 
