@@ -117,7 +117,7 @@ public partial class SyncPage : ComponentBase, IDisposable
         keepState = await Runner.KeepStateAsync(path);
         if (!keepPending)
         {
-            DropPending();
+            DiscardPending();
             undoHistory.RemoveOwner("list");
             selected.Clear();
             anchorPos = cursorPos = -1;
@@ -293,7 +293,7 @@ public partial class SyncPage : ComponentBase, IDisposable
     private string PathCellClass(DocRow d) =>
         pendingPathModes.ContainsKey(d.Index) ? "edited" : PathModeOf(d) == PathModes.Rel && !d.CanRel ? "warn" : "";
 
-    private void DropPending()
+    private void DiscardPending()
     {
         pendingAdds.Clear();
         pendingRemoves.Clear();
@@ -303,8 +303,6 @@ public partial class SyncPage : ComponentBase, IDisposable
         pendingOrder = null;
         shortNames.Clear();
     }
-
-    private void DiscardPending() => DropPending();
 
     private List<DocRow> OrderedDocs()
     {
@@ -419,7 +417,7 @@ public partial class SyncPage : ComponentBase, IDisposable
 
     private Task<bool> Restore(ListSnapshot s)
     {
-        DropPending();
+        DiscardPending();
         pendingAdds.AddRange(s.Adds);
         pendingRemoves.UnionWith(s.Removes);
         foreach (var (k, v) in s.Rotates) pendingRotates[k] = v;
