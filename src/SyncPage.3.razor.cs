@@ -32,7 +32,6 @@ public partial class SyncPage : ComponentBase, IDisposable
     private KeepState? keepState;
     private string? updateVersion, updateUrl;
     private string? adUrl, adClickUrl, adCaption;
-    private bool adLoaded;
     private ElementReference logPre;
     private int scrolledLogCount;
     private bool pgnBold;
@@ -67,11 +66,7 @@ public partial class SyncPage : ComponentBase, IDisposable
             scrolledLogCount = log.Count;
             await JS.InvokeVoidAsync("dwsync.scrollToEnd", logPre);
         }
-        if (!adLoaded)
-        {
-            adLoaded = true;
-            await LoadAd();
-        }
+        if (firstRender) await LoadAd();
     }
 
     private async Task LoadAd()
