@@ -475,14 +475,13 @@ public partial class SyncPage : ComponentBase, IDisposable
     // A saved edit is undone in the binder itself; the unsaved steps it saved go.
     private void PushMetaSavedStep(string label, List<MetaChange> changes, CatalogChange cat, MetaPanel.PanelState state)
     {
-        lastCatalog = cat;
         string path = binderPath!;
         var dict = changes.ToDictionary(c => c.Page.ToString(CultureInfo.InvariantCulture), c => JsonSerializer.Serialize(c));
         bool CanRun() => !busy && string.Equals(binderPath, path, StringComparison.OrdinalIgnoreCase) &&
             string.Equals(status?.Binder, Path.GetFullPath(path), StringComparison.OrdinalIgnoreCase);
         undoHistory.RemoveOwner("meta-edit");
         undoHistory.Push(new UndoHistory.Step(label, "meta",
-            () => MetaUndoAsync(path, label, state.Page, CanRun), () => MetaResetAsync(path, label, dict, CanRun)));
+            () => MetaUndoAsync(path, label, state.Page, CanRun), () => { lastCatalog = cat; return MetaResetAsync(path, label, dict, CanRun); }));
     }
 
     private CatalogChange DocCatalog => lastCatalog ?? new CatalogChange(null, null, null);

@@ -111,10 +111,24 @@ public class MetaTests
         Assert.Equal("一階", PageName(h, b, "1"));
         h.Wait(() => Field(h, 0, 0).GetAttribute("value") == "一階", "panel shows the redo");
 
+        // Each redo writes its own save's 業務名, not the latest save's (issue 12).
+        string Project() => Meta(h, b).GetProperty("projectName").GetString()!;
+        foreach (var p in new[] { "第1工区", "第2工区" })
+        {
+            await h.Type(() => Cat(h, 0), p);
+            await h.Click("保存");
+            h.Wait(() => Project() == p, "catalog saved");
+        }
+        foreach (var (button, p, count) in new[] { ("↶", "第1工区", "2"), ("↶", "", "1"), ("↷", "第1工区", "2"), ("↷", "第2工区", "3") })
+        {
+            await h.Click(button);
+            h.Wait(() => Undo(h) == count && Project() == p && Cat(h, 0).GetAttribute("value") == p, $"{button} → {p}");
+        }
+
         await h.Type(() => h.Cut.Find("input.path"), Path.Combine(h.Dir, "other.xbd"));
         await h.Click("↶");
-        h.WaitLog("↶ 元に戻せませんでした: 1 頁の図面名・縮尺");
-        Assert.Equal("1", Undo(h));
+        h.WaitLog("↶ 元に戻せませんでした: 目録の項目");
+        Assert.Equal("3", Undo(h));
         Assert.Equal("一階", PageName(h, b, "1"));
     }
 
