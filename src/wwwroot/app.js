@@ -110,6 +110,12 @@ window.dwsync = {
         table.style.removeProperty('width');
     });
 
+    // Ctrl+A on the document table selects its rows (the page's onkeydown), not the page's text,
+    // which the browser would then drag instead of a row. Inputs inside keep their own select-all.
+    document.addEventListener('keydown', e => {
+        if (e.ctrlKey && (e.key === 'a' || e.key === 'A') && e.target.matches?.('section.docs')) e.preventDefault();
+    });
+
     let queued = false;
     function scan() {
         queued = false;
