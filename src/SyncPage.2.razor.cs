@@ -549,6 +549,7 @@ public partial class SyncPage : ComponentBase, IDisposable
         busy = true;
         BeginCancelable();
         List<PendingAdd>? keepRest = null; // 途中で止めたときに残す追加予定
+        bool made = false; // 新しいバインダーを書いたか
         StateHasChanged();
         try
         {
@@ -557,7 +558,7 @@ public partial class SyncPage : ComponentBase, IDisposable
             // Drawings are passed in pendingAdds order. The partial-cancel branch relies on this
             // when it skips the first saved entries.
             int code = await Runner.CreateBinderAsync(outPath, pendingAdds.Select(a => (a.Dwg, (IReadOnlyList<string>)a.Layouts)).ToList(), UpdateLine);
-            if (code == 0) { AddLine("✔ バインダーを作成しました"); binderPath = outPath; }
+            if (code == 0) { AddLine("✔ バインダーを作成しました"); binderPath = outPath; made = true; }
             else if (code == 3 && canceledReport is (int saved, int total))
             {
                 AddLine($"■ キャンセルしました。{saved} / {total} 図面でバインダーを作りました" +
@@ -566,6 +567,7 @@ public partial class SyncPage : ComponentBase, IDisposable
                 // binder.
                 keepRest = pendingAdds.Skip(saved).ToList();
                 binderPath = outPath;
+                made = true;
             }
             else if (code == 5) AddLine("■ キャンセルしました。バインダーは作っていません（既にあったバインダーはそのままです）");
             else AddLine($"✘ 作成に失敗しました (exit={code})");
@@ -575,10 +577,11 @@ public partial class SyncPage : ComponentBase, IDisposable
             EndCancelable();
             busy = false;
             // On failure binderPath still points to the previous binder, or is null, in which case
-            // File.Exists returns false and only a render happens.
+            // File.Exists returns false and only a render happens. No new binder is opened then, so the
+            // queued changes stay.
             if (File.Exists(binderPath))
             {
-                await CheckStatus();
+                await CheckStatus(keepPending: !made);
                 // 途中で止めたとき、予定していた追加を丸ごと消さない
                 if (keepRest is { Count: > 0 })
                 {

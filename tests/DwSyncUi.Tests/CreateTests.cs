@@ -130,4 +130,21 @@ public class CreateTests
         Assert.Equal(["B.dwg"], h.Cut.FindAll("tr.added").Select(r => r.Children[4].TextContent));
         Assert.Contains("保留中の変更 1 件", h.Cut.Find("span.pending").TextContent);
     }
+
+    [Fact]
+    public async Task A_create_that_fails_keeps_the_drawings_queued()
+    {
+        using var h = new Harness();
+        var b = h.Binder(h.Dwg("A", 1, "L1"));
+        h.Render();
+        await h.Type(() => h.Cut.Find("input.path"), b);
+        await h.Scan(h.Dwg("B", 1, "M1"));
+        await h.Click("選択した");
+        File.Delete(h.Dwg("B", 1));
+        h.Prompt("バインダーの保存先", Path.Combine(h.Dir, "n.xbd"));
+        await h.Click("バインダー作成");
+        h.WaitLog("✘ 作成に失敗しました");
+        h.Wait(() => h.Rows().Count == 1, "the open binder");
+        Assert.Equal(["B.dwg"], h.Cut.FindAll("tr.added").Select(r => r.Children[4].TextContent));
+    }
 }
