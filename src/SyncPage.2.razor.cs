@@ -238,7 +238,7 @@ public partial class SyncPage : ComponentBase, IDisposable
     // ヘルパーが出す注意の各行を SkipNotices で拾って、文書ごとにまとめる。
     private void NoteLayoutWarning(string line)
     {
-        foreach (var (pattern, why, action, eachTime) in SkipNotices)
+        foreach (var (pattern, note, loss, canIgnore) in SkipNotices)
         {
             var m = Regex.Match(line, pattern);
             // The first matching pattern wins. Group 1 is the document number and group 2 fills
@@ -246,7 +246,7 @@ public partial class SyncPage : ComponentBase, IDisposable
             if (m.Success && int.TryParse(m.Groups[1].Value, out int di))
             {
                 layoutWarnings[di] = new(
-                    string.Format(why, m.Groups[2].Value.Trim()), action, eachTime);
+                    string.Format(note, m.Groups[2].Value.Trim()), loss, canIgnore);
                 return;
             }
         }

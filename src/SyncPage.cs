@@ -29,7 +29,7 @@ public partial class SyncPage : ComponentBase, IDisposable
     /// entries can be ignored and state what would be lost. The ⚠ entries have an empty Loss and
     /// cannot be ignored.
     /// </summary>
-    private static readonly (string P, string Note, string Loss, bool CanIgnore)[] SkipNotices = {
+    private static readonly (string Pattern, string Note, string Loss, bool CanIgnore)[] SkipNotices = {
         // 見送る
         (@"✘ 文書(\d+) レイアウトが見つかりません: (.+)$", "レイアウト {0} が図面に見つかりません（名前の変更・削除の可能性）。ページが減るため更新を見送りました。",
             "図面から無くなったレイアウトのページと、そのページに付いていた注釈（付箋・メモなど）は無くなります。残るレイアウトの注釈はそのまま引き継ぎます。", true),
