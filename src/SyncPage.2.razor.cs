@@ -95,7 +95,6 @@ public partial class SyncPage : ComponentBase, IDisposable
                     return;
                 }
             }
-            int code;
             // Cancel can be pressed after apply finished but before the update starts. In that
             // case the update is not run at all.
             if (canceling)
@@ -107,7 +106,7 @@ public partial class SyncPage : ComponentBase, IDisposable
             {
                 AddLine("");
                 // force applies to this one run only. It is reset in finally.
-                code = await Runner.UpdateAsync(binderPath!, force, UpdateLine, KeepBak(), allowShrink, docs, excludeDwgs);
+                int code = await Runner.UpdateAsync(binderPath!, force, UpdateLine, KeepBak(), allowShrink, docs, excludeDwgs);
                 // Exit 3 means updated with warnings and is not a failure. Any failed drawing
                 // makes the run failed whatever the exit code.
                 failed = code is not 0 and not 3 || failedDocs.Count > 0;
@@ -415,7 +414,7 @@ public partial class SyncPage : ComponentBase, IDisposable
             !await Picker.ConfirmAsync(
                 $"設定ファイルを読めていません。{Environment.NewLine}{Environment.NewLine}" +
                 $"このまま保存すると、いま画面に出ている内容（空の欄は空のまま）で上書きします。{Environment.NewLine}" +
-                $"元の設定は失われます。保存しますか？"))
+                "元の設定は失われます。保存しますか？"))
         {
             AddLine("設定の保存を取りやめました（設定ファイルを読めていません）。");
             return;
@@ -426,7 +425,7 @@ public partial class SyncPage : ComponentBase, IDisposable
             // Cleared only after Save returns, so a failed save keeps the load error and the next
             // save asks again.
             Config.LoadError = null;
-            string msg = $"設定を保存しました";
+            string msg = "設定を保存しました";
             string? captureCfg = SettingsStore.CaptureConfigPath(Config.CapturePath);
             if (captureCfg != null) msg += $"（{captureCfg}）";
             AddLine(msg);
@@ -443,7 +442,7 @@ public partial class SyncPage : ComponentBase, IDisposable
             // Layout order comes from the scan, and only checked names are kept. A drawing with
             // none checked is not queued.
             var names = layouts.Where(l => batchSelected[dwg].Contains(l.Name)).Select(l => l.Name).ToList();
-            if (names.Count > 0) pendingAdds.Add(new PendingAdd(dwg, names.ToList()));
+            if (names.Count > 0) pendingAdds.Add(new PendingAdd(dwg, names));
         }
         // Clears the scan state after queuing.
         CancelAdd();
