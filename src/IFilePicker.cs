@@ -5,7 +5,7 @@ namespace DwSyncUi;
 /// </summary>
 public interface IFilePicker
 {
-    /// <summary>Pick an existing .binder file. Returns null on cancel.</summary>
+    /// <summary>Pick an existing .xbd binder. Returns null on cancel.</summary>
     Task<string?> PickBinderAsync();
 
     /// <summary>Pick one or more .dwg files (multi-select). Empty array on cancel.</summary>
@@ -15,7 +15,7 @@ public interface IFilePicker
     /// (e.g. "CSV files (*.csv)|*.csv"). Null on cancel.</summary>
     Task<string?> PickFileAsync(string title, string filter);
 
-    /// <summary>Save dialog for a .binder file.</summary>
+    /// <summary>Save dialog for a .xbd binder.</summary>
     Task<string?> PickSaveBinderAsync();
 
     /// <summary>Save dialog for a .csv evidence file.</summary>
